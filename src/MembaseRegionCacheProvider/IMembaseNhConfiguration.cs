@@ -1,0 +1,9 @@
+namespace MembaseCacheProvider
+{
+    public interface IMembaseNhConfiguration
+    {
+        CacheRegionCollection CacheRegions { get; }
+
+        string Section { get;}
+    }
+}
