@@ -2,6 +2,8 @@ using System;
 using System.Configuration;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using NHibernate.Cache;
 using Membase;
 using Membase.Configuration;
@@ -79,10 +81,21 @@ namespace MembaseCacheProvider
             return result;
         }
 
+        public Task<object> GetAsync(object key, CancellationToken cancellationToken)
+        {
+            return Task.FromResult(Get(key));
+        }
+
         public void Put(object key, object value)
         {
             var kAsString = KeyAsString(key);//first get the key as a "memcache complient string"
             _client.Store(Enyim.Caching.Memcached.StoreMode.Set, kAsString, value, TimeSpan.FromMinutes(_expiration));
+        }
+
+        public Task PutAsync(object key, object value, CancellationToken cancellationToken)
+        {
+            Put(key, value);
+            return Task.CompletedTask;
         }
 
         public void Remove(object key)
@@ -91,9 +104,21 @@ namespace MembaseCacheProvider
             _client.Remove(kAsString);
         }
 
+        public Task RemoveAsync(object key, CancellationToken cancellationToken)
+        {
+            Remove(key);
+            return Task.CompletedTask;
+        }
+
         public void Clear()
         {
             _client.FlushAll();
+        }
+
+        public Task ClearAsync(CancellationToken cancellationToken)
+        {
+            Clear();
+            return Task.CompletedTask;
         }
 
         public void Destroy()
@@ -105,9 +130,21 @@ namespace MembaseCacheProvider
         {
         }
 
+        public Task LockAsync(object key, CancellationToken cancellationToken)
+        {
+            Lock(key);
+            return Task.CompletedTask;
+        }
+
         public void Unlock(object key)
         {
             //further dependingon which caching strategy you are using (ie you called Lock() on the object earlier), this would be used to release the lock
+        }
+
+        public Task UnlockAsync(object key, CancellationToken cancellationToken)
+        {
+            Unlock(key);
+            return Task.CompletedTask;
         }
 
         public long NextTimestamp()
