@@ -22,7 +22,7 @@ namespace MembaseCacheProvider
         //here we call the actual initialization of membase, using the membase settings from the configuration file
         public MembaseNhCache(string regionName, CacheRegionElement regionConf, string sectionName)
         {
-            _region = regionName.GetHashCode().ToString();
+            _region = regionName;
             _regionPrefix = regionConf != null ? regionConf.RegionPrefix : "";
             _expiration = regionConf != null ? regionConf.Expiration : 20;
             if (_client == null)
@@ -65,8 +65,11 @@ namespace MembaseCacheProvider
 
         private static string ComputeHash(string fullKeyString, HashAlgorithm hashAlgorithm)
         {
-            var data = Encoding.ASCII.GetBytes(fullKeyString);
-            return Convert.ToBase64String(hashAlgorithm.ComputeHash(data));
+            var data = Encoding.UTF8.GetBytes(fullKeyString);
+            lock (hashAlgorithm)
+            {
+                return Convert.ToBase64String(hashAlgorithm.ComputeHash(data));
+            }
         }
 
         /// <summary>

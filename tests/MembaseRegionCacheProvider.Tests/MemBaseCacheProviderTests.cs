@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -43,8 +44,8 @@ namespace MembaseCacheProvider.Tests
 
             Assert.Equal(5, Field<int>(books, "_expiration"));
             Assert.Equal(20, Field<int>(authors, "_expiration"));
-            Assert.Equal("Dune", Stored("books_" + "Books".GetHashCode() + "@1"));
-            Assert.Equal("Herbert", Stored("Authors".GetHashCode() + "@1"));
+            Assert.Equal("Dune", Stored("books_Books@1"));
+            Assert.Equal("Herbert", Stored("Authors@1"));
             Assert.Equal("Dune", books.Get(1));
             Assert.Equal("Herbert", authors.Get(1));
         }
@@ -75,17 +76,25 @@ namespace MembaseCacheProvider.Tests
         }
 
         [Fact]
-        public void QueryCacheKeysAreHashedWhenLongAndSpacesBecomeDashes()
+        public async Task QueryCacheKeysAreHashedWhenLongAndSpacesBecomeDashes()
         {
             var queries = Build("NHibernate.Cache.StandardQueryCache");
             var sql = "select book0_.Id from Books book0_ where book0_.Title like '" + new string('x', 250);
-            queries.Put(sql + "1'", "first");
-            queries.Put(sql + "2'", "second");
             queries.Put("where Title = a b", "short");
+            queries.Put(sql + "é'", "e acute");
+            queries.Put(sql + "ü'", "u umlaut");
+            await Task.WhenAll(Enumerable.Range(0, 4).Select(t => Task.Factory.StartNew(() =>
+            {
+                for (var i = t; i < 20000; i += 4)
+                {
+                    queries.Put(sql + i + "'", i);
+                }
+            }, TaskCreationOptions.LongRunning)));
 
-            var fullKey = "NHibernate.Cache.StandardQueryCache".GetHashCode() + "@" + sql + "1'";
-            Assert.Equal("first", Stored(Convert.ToBase64String(MD5.HashData(Encoding.ASCII.GetBytes(fullKey)))));
-            Assert.Equal("second", queries.Get(sql + "2'"));
+            var fullKey = "NHibernate.Cache.StandardQueryCache@" + sql + "1'";
+            Assert.Equal(1, Stored(Convert.ToBase64String(MD5.HashData(Encoding.UTF8.GetBytes(fullKey)))));
+            Assert.Equal("e acute", queries.Get(sql + "é'"));
+            Assert.All(Enumerable.Range(0, 20000), i => Assert.Equal(i, queries.Get(sql + i + "'")));
             Assert.Equal("short", queries.Get("where-Title-=-a-b"));
         }
 
