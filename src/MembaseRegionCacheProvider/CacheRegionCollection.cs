@@ -30,10 +30,10 @@ namespace MembaseCacheProvider
 
         #endregion
 
-        // no self defined method is required in RegionCacheCollection as the base object
+        // no self defined method is required in CacheRegionCollection as the base object
         // already has the necessary implementation
         // And this controls how to Items can be accessed, to be a collection, Item can be accessed
-        // either by int or by object, so it can be RegionCache.Items[0] or RegionCache.Items["regionName"]
+        // either by int or by object, so it can be CacheRegions[0] or CacheRegions["regionName"]
 
         public CacheRegionElement this[int index]
         {
