@@ -38,8 +38,7 @@ namespace MembaseCacheProvider
             var conf = configuration.CacheRegions[regionName];
             var section = configuration.Section;
             
-            var nh = new MembaseNhCache(regionName, conf, section);
-            return nh;
+            return new MembaseNhCache(regionName, conf, section);
         }
 
         public long NextTimestamp()

@@ -27,8 +27,8 @@ namespace MembaseCacheProvider
             _expiration = regionConf != null ? regionConf.Expiration : 20;
             if (_client == null)
             {
-                var m = ConfigurationManager.GetSection(sectionName) as IMembaseClientConfiguration;
-                _client = new MembaseClient(m);
+                var clientConfiguration = ConfigurationManager.GetSection(sectionName) as IMembaseClientConfiguration;
+                _client = new MembaseClient(clientConfiguration);
                 _hasher = MD5.Create();
             }
         }
@@ -79,9 +79,8 @@ namespace MembaseCacheProvider
         public object Get(object key)
         {
             var kAsString = KeyAsString(key);//first get the key as a "memcache complient string"
-            var result = _client.Get(kAsString);
-                //use the membaseClient .Net commands to Get, Put and Remove form the memcahce/membase server
-            return result;
+            //use the membaseClient .Net commands to Get, Put and Remove form the memcahce/membase server
+            return _client.Get(kAsString);
         }
 
         public Task<object> GetAsync(object key, CancellationToken cancellationToken)

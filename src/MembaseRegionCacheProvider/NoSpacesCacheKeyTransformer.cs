@@ -11,8 +11,7 @@ namespace MembaseCacheProvider
 
         public string Transform(string key)
         {
-            key= key.Replace(" ", "_"); // con vert spaces to underscore so the will look okyball string "A_Normal_String" better than "ANormalString" in the cache memory
-            return key;
+            return key.Replace(" ", "_"); // con vert spaces to underscore so the will look okyball string "A_Normal_String" better than "ANormalString" in the cache memory
         }
 
         #endregion
